@@ -343,7 +343,7 @@ namespace WindowsApplication1
                             if ((node.ChildNodes.Count == 1 &&
                                 node.ChildNodes[0].Name == "Info") &&
                                 (node.ChildNodes[0].ChildNodes.Count == 1) &&
-                                (nodeDependent.ChildNodes[0].ChildNodes[0].Name == "Version"))
+                                (node.ChildNodes[0].ChildNodes[0].Name == "Version"))
                             {
                                 // skip
                                 continue;
