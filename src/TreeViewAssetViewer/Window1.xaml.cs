@@ -935,7 +935,11 @@ namespace WindowsApplication1
                     }
                 }
             }
-            catch (Exception) { }
+            catch (Exception e)
+            {
+                MessageBox.Show("Exception in retrieveAssetMessage: " + e.ToString());
+                this.rawAssetMessageXml = null;
+            }
             finally
             {
                 if (iqServ != null)
