@@ -2847,8 +2847,8 @@ namespace WindowsApplication1
                     TextBlock tbDetail = new TextBlock();
                     tbDetail.Text = string.Format(
                         "Resolution: {0}x{1}", 
-                        strHeight, 
-                        strWidth);
+                        strWidth, 
+                        strHeight);
                     tbDetail.TextWrapping = TextWrapping.Wrap;
 
                     spDetail.Children.Add(tbDetail);
