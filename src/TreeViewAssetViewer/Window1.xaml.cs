@@ -2169,7 +2169,7 @@ namespace WindowsApplication1
                         debuglevel = (byte[])o;
                         if (debuglevel.Length >= 1)
                         {
-                            debugLevelDefault = (uint)debuglevel[0];
+                            debugLevelDefault = debuglevel[0];
                         }
                     }
                     catch (Exception)
@@ -2396,8 +2396,8 @@ namespace WindowsApplication1
                     StackPanel sp = new StackPanel();
 
                     // add new columns to the grid, until we have enough
-                    this.gridCol = (int)this.myGrid.Children.Count / this.myGrid.RowDefinitions.Count;
-                    this.gridRow = (int)this.myGrid.Children.Count % this.myGrid.RowDefinitions.Count;
+                    this.gridCol = this.myGrid.Children.Count / this.myGrid.RowDefinitions.Count;
+                    this.gridRow = this.myGrid.Children.Count % this.myGrid.RowDefinitions.Count;
                     if (this.gridCol >= this.myGrid.ColumnDefinitions.Count)
                     {
                         ColumnDefinition cd = new ColumnDefinition();
@@ -2479,8 +2479,8 @@ namespace WindowsApplication1
                     StackPanel sp = new StackPanel();
 
                     // add new columns to the grid, until we have enough
-                    this.gridCol = (int)this.myGrid.Children.Count / this.myGrid.RowDefinitions.Count;
-                    this.gridRow = (int)this.myGrid.Children.Count % this.myGrid.RowDefinitions.Count;
+                    this.gridCol = this.myGrid.Children.Count / this.myGrid.RowDefinitions.Count;
+                    this.gridRow = this.myGrid.Children.Count % this.myGrid.RowDefinitions.Count;
                     if (this.gridCol >= this.myGrid.ColumnDefinitions.Count)
                     {
                         ColumnDefinition cd = new ColumnDefinition();
@@ -2655,8 +2655,8 @@ namespace WindowsApplication1
                 StackPanel sp = new StackPanel();
 
                 // add new columns to the grid, until we have enough
-                this.gridCol = (int)this.myGrid.Children.Count / this.myGrid.RowDefinitions.Count;
-                this.gridRow = (int)this.myGrid.Children.Count % this.myGrid.RowDefinitions.Count;
+                this.gridCol = this.myGrid.Children.Count / this.myGrid.RowDefinitions.Count;
+                this.gridRow = this.myGrid.Children.Count % this.myGrid.RowDefinitions.Count;
                 if (this.gridCol >= this.myGrid.ColumnDefinitions.Count)
                 {
                     ColumnDefinition cd = new ColumnDefinition();
@@ -2797,8 +2797,8 @@ namespace WindowsApplication1
                 StackPanel sp = new StackPanel();
 
                 // add new columns to the grid, until we have enough
-                this.gridCol = (int)this.myGrid.Children.Count / this.myGrid.RowDefinitions.Count;
-                this.gridRow = (int)this.myGrid.Children.Count % this.myGrid.RowDefinitions.Count;
+                this.gridCol = this.myGrid.Children.Count / this.myGrid.RowDefinitions.Count;
+                this.gridRow = this.myGrid.Children.Count % this.myGrid.RowDefinitions.Count;
                 if (this.gridCol >= this.myGrid.ColumnDefinitions.Count)
                 {
                     ColumnDefinition cd = new ColumnDefinition();
@@ -2895,8 +2895,8 @@ namespace WindowsApplication1
                 StackPanel sp = new StackPanel();
 
                 // add new columns to the grid, until we have enough
-                this.gridCol = (int)this.myGrid.Children.Count / this.myGrid.RowDefinitions.Count;
-                this.gridRow = (int)this.myGrid.Children.Count % this.myGrid.RowDefinitions.Count;
+                this.gridCol = this.myGrid.Children.Count / this.myGrid.RowDefinitions.Count;
+                this.gridRow = this.myGrid.Children.Count % this.myGrid.RowDefinitions.Count;
                 if (this.gridCol >= this.myGrid.ColumnDefinitions.Count)
                 {
                     ColumnDefinition cd = new ColumnDefinition();
