@@ -95,8 +95,7 @@ namespace SmartSystemXmlTool
             writer.Flush();
             writer.Close();
 
-            string result = sb.ToString();
-            return result;
+            return sb.ToString();
         } // End of 'DoSimpleTransform'
     }
 }

@@ -844,26 +844,25 @@ namespace WindowsApplication1
 
                 // try type, family and model first
                 propVals[0] = strHash;
-                object[] passedIn = propVals;
-                t.InvokeMember("GetKnownDeviceAttributesByTfm2", BindingFlags.InvokeMethod, null, oidToDevice, passedIn);
-                val = (string)passedIn[1];
+                t.InvokeMember("GetKnownDeviceAttributesByTfm2", BindingFlags.InvokeMethod, null, oidToDevice, propVals);
+                val = (string)propVals[1];
 
                 // If no match, try with family and * for model
                 if (val == "Unknown")
                 {
                     strHash = computeHashString(strType, strFamily, "*");
-                    passedIn[0] = strHash;
-                    t.InvokeMember("GetKnownDeviceAttributesByTfm2", BindingFlags.InvokeMethod, null, oidToDevice, passedIn);
-                    val = (string)passedIn[1];
+                    propVals[0] = strHash;
+                    t.InvokeMember("GetKnownDeviceAttributesByTfm2", BindingFlags.InvokeMethod, null, oidToDevice, propVals);
+                    val = (string)propVals[1];
                 }
 
                 // If still no match, try with type and * for family and model
                 if (val == "Unknown")
                 {
                     strHash = computeHashString(strType, "*", "*");
-                    passedIn[0] = strHash;
-                    t.InvokeMember("GetKnownDeviceAttributesByTfm2", BindingFlags.InvokeMethod, null, oidToDevice, passedIn);
-                    val = (string)passedIn[1];
+                    propVals[0] = strHash;
+                    t.InvokeMember("GetKnownDeviceAttributesByTfm2", BindingFlags.InvokeMethod, null, oidToDevice, propVals);
+                    val = (string)propVals[1];
                 }
 
                 if (val == "Unknown")
@@ -876,11 +875,11 @@ namespace WindowsApplication1
                 }
                 else
                 {
-                    this.iconOn = (string)passedIn[4];
-                    this.iconBlink = (string)passedIn[5];
-                    this.iconOff = (string)passedIn[6];
-                    this.iconDisc = (string)passedIn[7];
-                    this.iconBusy = (string)passedIn[10];
+                    this.iconOn = (string)propVals[4];
+                    this.iconBlink = (string)propVals[5];
+                    this.iconOff = (string)propVals[6];
+                    this.iconDisc = (string)propVals[7];
+                    this.iconBusy = (string)propVals[10];
 
                     // if it's not an absolute path, add server path to front of icon path
                     if (File.Exists(this.iconOff) == false && File.Exists(serverPath + "\\Icons\\" + this.iconOff))
@@ -1831,8 +1830,7 @@ namespace WindowsApplication1
                 writer.Flush();
                 writer.Close();
 
-                string strNewModel = strTransformedAssetMessage.ToString();
-                dom.LoadXml(strNewModel);
+                dom.LoadXml(strTransformedAssetMessage.ToString());
             }
             catch (Exception) { }
         }
@@ -2161,12 +2159,10 @@ namespace WindowsApplication1
                     }
 
                     // get debugging level
-                    object o;
                     byte[] debuglevel;
                     try
                     {
-                        o = key.GetValue(REGISTRY_VALUE_DEBUG_LEVEL);
-                        debuglevel = (byte[])o;
+                        debuglevel = (byte[])key.GetValue(REGISTRY_VALUE_DEBUG_LEVEL);
                         if (debuglevel.Length >= 1)
                         {
                             debugLevelDefault = debuglevel[0];
@@ -2329,8 +2325,7 @@ namespace WindowsApplication1
                     return;
                 }
 
-                XmlNode nodeWN = wirelessNode;
-                XmlNode nodeIndex = nodeWN.SelectSingleNode("Field[@Name='AdapterIndex']");
+                XmlNode nodeIndex = wirelessNode.SelectSingleNode("Field[@Name='AdapterIndex']");
                 string strFieldName = string.Format("Network Adapter #{0}", nodeIndex.InnerText);
                 StackPanel spProcesses = null;
 
@@ -2377,7 +2372,7 @@ namespace WindowsApplication1
 
                 // add fields to the expander
                 XmlNodeList wirelessNodes =
-                    nodeWN.SelectNodes("Field[@Name!='AdapterIndex']");
+                    wirelessNode.SelectNodes("Field[@Name!='AdapterIndex']");
 
                 if (spProcesses != null)
                 {
@@ -2423,7 +2418,7 @@ namespace WindowsApplication1
 
                     // the clickable title text
                     TextBlock tb = new TextBlock();
-                    tb.Text = nodeWN.Attributes["Name"].InnerText;
+                    tb.Text = wirelessNode.Attributes["Name"].InnerText;
                     tb.FontWeight = System.Windows.FontWeights.Bold;
                     tb.Margin = new Thickness(20, 0, 0, 0);
                     tb.Foreground = Brushes.DarkSlateBlue;
@@ -2431,7 +2426,7 @@ namespace WindowsApplication1
 
                     // The stackpanel that holds the variable xml info
                     StackPanel spDetail = new StackPanel();
-                    foreach (XmlNode node in nodeWN.SelectNodes("Field[@Name!='AdapterIndex']"))
+                    foreach (XmlNode node in wirelessNode.SelectNodes("Field[@Name!='AdapterIndex']"))
                     {
                         TextBlock tbDetail = new TextBlock();
                         tbDetail.Text = string.Format("{0}: {1}",
