@@ -599,14 +599,14 @@ namespace WindowsApplication1
             // holds the icon and the header text for the expander title
             System.Windows.Controls.Primitives.BulletDecorator bullet =
                 new System.Windows.Controls.Primitives.BulletDecorator();
-            Image img2 = new Image();
+            Image img = new Image();
             BitmapImage bi = new BitmapImage();
             bi.BeginInit();
             bi.UriSource = new Uri("file:" + serverPath + "\\Icons\\Software~ALL~ALL~Off.ico");
             bi.EndInit();
-            img2.Source = bi;
-            img2.Width = 32;
-            bullet.Bullet = img2;
+            img.Source = bi;
+            img.Width = 32;
+            bullet.Bullet = img;
 
             // the clickable title text with bullet icon
             TextBlock tb = new TextBlock();
@@ -1047,15 +1047,15 @@ namespace WindowsApplication1
             {
                 bullet = new System.Windows.Controls.Primitives.BulletDecorator();
 
-                Image imgRam = new Image();
+                Image imgGps = new Image();
                 BitmapImage bi = new BitmapImage();
                 bi.BeginInit();
                 bi.UriSource = new Uri("pack://application:,,/Images/GPS_3DFix_v1.ico");
                 bi.EndInit();
 
-                imgRam.Source = bi;
-                imgRam.Width = 32;
-                bullet.Bullet = imgRam;
+                imgGps.Source = bi;
+                imgGps.Width = 32;
+                bullet.Bullet = imgGps;
             }
 
             // the clickable title text with bullet icon
@@ -1201,30 +1201,30 @@ namespace WindowsApplication1
                                         }
                                         spDetail.Children.Add(tbDetail);
 
-                                        System.Windows.Controls.ProgressBar pvmyProgress = new ProgressBar();
-                                        pvmyProgress.Minimum = 0;
-                                        pvmyProgress.Maximum = 100;
-                                        pvmyProgress.Height = 10;
+                                        System.Windows.Controls.ProgressBar progressBar = new ProgressBar();
+                                        progressBar.Minimum = 0;
+                                        progressBar.Maximum = 100;
+                                        progressBar.Height = 10;
                                         if (progressVal == 0)
                                         {
                                             // make one pixel of progress bar visible
                                             progressVal = 1;
                                         }
-                                        pvmyProgress.Value = progressVal;
+                                        progressBar.Value = progressVal;
 
                                         LinearGradientBrush brushGlass = new LinearGradientBrush(
                                             Color.FromArgb(0xFF, 0x00, 0xFF, 0xFF),
                                             Color.FromArgb(0xFF, 0x00, 0x00, 0xFF),
                                             315);
 
-                                        pvmyProgress.Foreground = brushGlass;
+                                        progressBar.Foreground = brushGlass;
 
                                         if (strDescription != null)
                                         {
-                                            pvmyProgress.ToolTip = strDescription;
+                                            progressBar.ToolTip = strDescription;
                                         }
 
-                                        spDetail.Children.Add(pvmyProgress);
+                                        spDetail.Children.Add(progressBar);
                                     }
                                     else if (strDisplayName.EndsWith("Usage minutes"))
                                     {
@@ -1232,8 +1232,8 @@ namespace WindowsApplication1
                                         Int32 intMinutesUsage = 0;
                                         if (Int32.TryParse(strMinutesUsage, out intMinutesUsage))
                                         {
-                                            double intDays = Math.Round(1.0 * intMinutesUsage / 1440.0, 2);
-                                            tbDetail.Text = "Usage days: " + intDays;
+                                            double dblDays = Math.Round(1.0 * intMinutesUsage / 1440.0, 2);
+                                            tbDetail.Text = "Usage days: " + dblDays;
                                         }
                                         else
                                         {
@@ -1313,8 +1313,8 @@ namespace WindowsApplication1
                         XmlAttributeCollection attrs = nodePossibleValue.Attributes;
 
                         // skip the node if there's a DoNotShow attributue
-                        XmlAttribute ato = attrs["DoNotShow"];
-                        if (ato != null)
+                        XmlAttribute attrDoNotShow = attrs["DoNotShow"];
+                        if (attrDoNotShow != null)
                         {
                             continue;
                         }
@@ -1534,30 +1534,30 @@ namespace WindowsApplication1
                                     }
                                     spDetail.Children.Add(tbDetail);
 
-                                    System.Windows.Controls.ProgressBar pvmyProgress = new ProgressBar();
-                                    pvmyProgress.Minimum = 0;
-                                    pvmyProgress.Maximum = 100;
-                                    pvmyProgress.Height = 10;
+                                    System.Windows.Controls.ProgressBar progressBar = new ProgressBar();
+                                    progressBar.Minimum = 0;
+                                    progressBar.Maximum = 100;
+                                    progressBar.Height = 10;
                                     if (progressVal == 0)
                                     {
                                         // make one pixel of progress bar visible
                                         progressVal = 1;
                                     }
-                                    pvmyProgress.Value = progressVal;
+                                    progressBar.Value = progressVal;
 
                                     LinearGradientBrush brushGlass = new LinearGradientBrush(
                                         Color.FromArgb(0xFF, 0x00, 0xFF, 0xFF),
                                         Color.FromArgb(0xFF, 0x00, 0x00, 0xFF),
                                         315);
 
-                                    pvmyProgress.Foreground = brushGlass;
+                                    progressBar.Foreground = brushGlass;
 
                                     if (strDescription != null)
                                     {
-                                        pvmyProgress.ToolTip = strDescription;
+                                        progressBar.ToolTip = strDescription;
                                     }
 
-                                    spDetail.Children.Add(pvmyProgress);
+                                    spDetail.Children.Add(progressBar);
                                 }
                                 else if (strDisplayName.EndsWith("Usage minutes"))
                                 {
@@ -1565,8 +1565,8 @@ namespace WindowsApplication1
                                     Int32 intMinutesUsage = 0;
                                     if (Int32.TryParse(strMinutesUsage, out intMinutesUsage))
                                     {
-                                        double intDays = Math.Round(1.0 * intMinutesUsage / 1440.0, 2);
-                                        tbDetail.Text = "Usage days: " + intDays;
+                                        double dblDays = Math.Round(1.0 * intMinutesUsage / 1440.0, 2);
+                                        tbDetail.Text = "Usage days: " + dblDays;
                                     }
                                     else
                                     {
@@ -1793,18 +1793,18 @@ namespace WindowsApplication1
         String getXPathForXmlNode(XmlNode node)
         {
             // create list of tags from this node back to root
-            List<string> l = new List<string>();
+            List<string> listTags = new List<string>();
             for (XmlNode currentNode = node; currentNode != null && currentNode.Name != "#document"; currentNode = currentNode.ParentNode)
             {
                 string strName = currentNode.Name;
-                l.Add(strName);
+                listTags.Add(strName);
             }
 
             // build the path from root to this node
             StringBuilder strXPath = new StringBuilder();
-            for (int index = l.Count - 1; index >= 0; index--)
+            for (int index = listTags.Count - 1; index >= 0; index--)
             {
-                strXPath.Append(@"/" + l[index]);
+                strXPath.Append(@"/" + listTags[index]);
             }
 
             return strXPath.ToString();
@@ -2327,7 +2327,7 @@ namespace WindowsApplication1
 
                 XmlNode nodeIndex = wirelessNode.SelectSingleNode("Field[@Name='AdapterIndex']");
                 string strFieldName = string.Format("Network Adapter #{0}", nodeIndex.InnerText);
-                StackPanel spProcesses = null;
+                StackPanel spAdapterDetail = null;
 
                 foreach (UIElement child in this.myGrid.Children)
                 {
@@ -2360,7 +2360,7 @@ namespace WindowsApplication1
                                     try
                                     {
                                         ScrollViewer scroll = e.Content as ScrollViewer;
-                                        spProcesses = scroll.Content as StackPanel;
+                                        spAdapterDetail = scroll.Content as StackPanel;
                                         break;
                                     }
                                     catch { }
@@ -2374,7 +2374,7 @@ namespace WindowsApplication1
                 XmlNodeList wirelessNodes =
                     wirelessNode.SelectNodes("Field[@Name!='AdapterIndex']");
 
-                if (spProcesses != null)
+                if (spAdapterDetail != null)
                 {
                     foreach (XmlNode node in wirelessNodes)
                     {
@@ -2382,7 +2382,7 @@ namespace WindowsApplication1
                         tb.Text = string.Format("{0}: {1}",
                             node.Attributes["Name"].InnerText,
                             node.InnerText);
-                        spProcesses.Children.Add(tb);
+                        spAdapterDetail.Children.Add(tb);
                     }
                 }
                 else
@@ -2567,7 +2567,7 @@ namespace WindowsApplication1
                     return;
                 }
 
-                StackPanel spProcesses = null;
+                StackPanel spBatteryDetail = null;
 
                 foreach (UIElement child in this.myGrid.Children)
                 {
@@ -2595,7 +2595,7 @@ namespace WindowsApplication1
                                             break;
                                         }
 
-                                        spProcesses = scroll.Content as StackPanel;
+                                        spBatteryDetail = scroll.Content as StackPanel;
                                         break;
                                     }
                                 }
@@ -2605,12 +2605,12 @@ namespace WindowsApplication1
                 }
 
                 // add fields to the expander
-                XmlNodeList versionNodes =
+                XmlNodeList fieldNodes =
                     batteryNode.SelectNodes("Field");
 
-                if (spProcesses != null)
+                if (spBatteryDetail != null)
                 {
-                    foreach (XmlNode node in versionNodes)
+                    foreach (XmlNode node in fieldNodes)
                     {
                         if (node.InnerText.Length == 0)
                         {
@@ -2621,7 +2621,7 @@ namespace WindowsApplication1
                         tb.Text = string.Format("{0}: {1}",
                             node.Attributes["Name"].InnerText,
                             node.InnerText);
-                        spProcesses.Children.Add(tb);
+                        spBatteryDetail.Children.Add(tb);
                     }
                 }
             }
