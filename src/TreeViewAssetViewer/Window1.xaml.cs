@@ -2764,11 +2764,11 @@ namespace WindowsApplication1
                         continue;
                     }
 
-                    if (node.Attributes["Name"].InnerText == REGISTRY_VALUE_WIDTH)
+                    if (node.Attributes["Name"].InnerText == "Width")
                     {
                         strWidth = node.InnerText;
                     }
-                    if (node.Attributes["Name"].InnerText == REGISTRY_VALUE_HEIGHT)
+                    if (node.Attributes["Name"].InnerText == "Height")
                     {
                         strHeight = node.InnerText;
                     }
