@@ -2908,7 +2908,7 @@ namespace WindowsApplication1
                 // a border to pump up the colors
                 Border bdrMaintainColors = new Border();
                 bdrMaintainColors.Background = new SolidColorBrush(Color.FromArgb(0xFF, 0xD7, 0xDE, 0xF8));
-                bdrMaintainColors.BorderBrush = new LinearGradientBrush(Colors.LightGray, Colors.DarkGray, 45);
+                bdrMaintainColors.BorderBrush = this.brushExpanderBorder;
                 bdrMaintainColors.BorderThickness = new Thickness(2.0);
 
                 // the whole widget, a clickable title w/bullet, followed by a info stackpanel
