@@ -727,6 +727,7 @@ namespace WindowsApplication1
                 if (key != null)
                 {
                     path = (string)key.GetValue("RootPath");
+                    key.Close();
                 }
             }
 
@@ -1715,6 +1716,7 @@ namespace WindowsApplication1
             if (keyRead != null)
             {
                 string val = (string)keyRead.GetValue("RootPath");
+                keyRead.Close();
                 if (val != null)
                 {
                     val = val + @"Tools\Properties\";
@@ -2172,6 +2174,7 @@ namespace WindowsApplication1
                     {
                         debugLevelDefault = 0;
                     }
+                    key.Close();
                     ssapi.DebugLevel = debugLevelDefault;
 
                     // connect to SmartSystem Server
